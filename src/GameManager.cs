@@ -13,7 +13,7 @@ using UnityEngine.UI;
 public class GameManager : MonoBehaviour
 {
     public enum ApplicationMode { Demo, Build, Onboarding, Starting }
-    public enum CameraView {Game, Topic, Chat, Play}
+    public enum CameraView {Game, Topic, Chat, Play, Turn}
 
     private const string ONBOARDINGFLICKER = "SFX_01_elektrische_geraeusche_onboarding1";
     private const string AUFSTEHEN = "SFX_09_aufstehen";
