@@ -52,7 +52,9 @@ namespace UnityEngine
                 {
                     if (!field.IsLiteral && !field.IsInitOnly) field.SetValue(null, null);
                 }
-                type.TypeInitializer?.Invoke(null, null);
+                // A type initializer runs once; calling it again restores the static field initializers.
+                if (type.TypeInitializer != null)
+                    unsafe { ((delegate*<void>)type.TypeInitializer.MethodHandle.GetFunctionPointer())(); }
             }
         }
 

@@ -1,0 +1,16 @@
+using System;
+
+/// <summary>
+/// The start: builds the scene with DATA_DIR (default ./data) as the device's files folder, then plays
+/// the app's side: reads commands from stdin a line at a time and prints every reply on stdout.
+/// </summary>
+public static class Program
+{
+    public static void Main(string[] args)
+    {
+        var scene = new GameScene(args.Length > 0 ? args[0] : "./data", Console.WriteLine);
+        scene.Start();
+        string line;
+        while ((line = Console.ReadLine()) != null) scene.Execute(line);
+    }
+}
