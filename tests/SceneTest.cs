@@ -1,0 +1,44 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>A test's own scene, as the start builds it, with a fresh data folder and the log captured.</summary>
+public abstract class SceneTest : IDisposable
+{
+    protected readonly string DataDir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+    protected readonly List<string> Logs = new List<string>();
+    protected GameScene Scene;
+
+    protected GameScene StartScene(Action<GameScene> beforeWake = null)
+    {
+        Scene = new GameScene(DataDir);
+        Engine.LogSink = Logs.Add;
+        beforeWake?.Invoke(Scene);
+        Scene.Start();
+        return Scene;
+    }
+
+    protected List<string> Replies => Scene.Replies;
+
+    /// <summary>Runs lines as the app sends them to the start.</summary>
+    protected void Send(params string[] lines)
+    {
+        foreach (string line in lines) Scene.Execute(line);
+    }
+
+    protected void Wait(float seconds) => Engine.Run(seconds);
+
+    /// <summary>The replies that came after the given count.</summary>
+    protected List<string> RepliesSince(int count) => Replies.Skip(count).ToList();
+
+    public void Dispose()
+    {
+        Engine.LogSink = Console.Error.WriteLine;
+        if (Directory.Exists(DataDir)) Directory.Delete(DataDir, true);
+    }
+}
