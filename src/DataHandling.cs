@@ -62,14 +62,15 @@ public class DataHandling : MonoBehaviour
 
     public string DeleteFilesAtPath(string path)
     {
-        // This checks the parent directory, but the deletion targets path itself as a directory,
+        // This checks the parent directory; a file at path is deleted, else path as a directory,
         // recursively.
         if (Directory.Exists(Path.GetDirectoryName(path)))
         {
             DirectoryInfo di = new DirectoryInfo(path);
             try
             {
-                di.Delete(true);
+                if (File.Exists(path)) File.Delete(path);
+                else di.Delete(true);
                 if (UnityEngine.Application.isEditor) Debug.Log("Files deleted at path: " + path.Replace("/", "\\"));
                 return "Files deleted at path: " + path.Replace("/", "\\");
             }

@@ -150,7 +150,7 @@ public class TopicsManager : MonoBehaviour
     [ContextMenu("DeleteLocalList")]
     public string DeleteLocalList(String listid)
     {
-        DataHandling.instance.DeleteFilesAtPath(dataPath + topicListFolder + listid);
+        DataHandling.instance.DeleteFilesAtPath(dataPath + topicListFolder + listid + ".json");
         return "Local topiclist" + listid + " deleted";
     }
 
@@ -374,7 +374,7 @@ public class TopicsManager : MonoBehaviour
         }
         catch (Exception e)
         {
-            UnityMessageManager.Instance.SendMessage(e.ToString());
+            UnityMessageManager.Instance.SendMessageToRN(e.ToString());
             return "Topiclist not stored";
         }
 

@@ -319,7 +319,7 @@ namespace UnityEngine
                     continue;
                 }
                 object yielded = top.Current;
-                if (yielded is IEnumerator nested)
+                if (yielded is IEnumerator nested && !(yielded is CustomYieldInstruction))
                 {
                     c.stack.Push(nested);
                     continue;

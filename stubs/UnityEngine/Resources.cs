@@ -221,6 +221,7 @@ namespace UnityEngine
             {
                 JsonProperty property = base.CreateProperty(member, memberSerialization);
                 property.Readable = property.Writable = true;
+                property.ObjectCreationHandling = ObjectCreationHandling.Replace;
                 property.ValueProvider = new EmptyForNull(property.ValueProvider, property.PropertyType);
                 return property;
             }
