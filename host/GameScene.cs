@@ -161,6 +161,7 @@ public class GameScene
         Bridge.boxClick = boxClick;
         Bridge.explosion = explosion;
         Topics.nativebridge = Bridge;
+        Rooms.topicsManager = Topics;
         sequencePlayer.nativeBridge = Bridge;
 
         var cameraController = Make("CameraControllerInitializer").AddComponent<CameraControllerInitializer>();

@@ -586,8 +586,8 @@ public class TopicsManager : MonoBehaviour
                 }
 
                 // Shuffle (1) is skipped here because its highlight happens later, inside
-                // SetNewTexture.
-                if (id != 1)
+                // SetNewTexture; so is a topic that was not found.
+                if (id != 1 && preloadedTopic != null)
                 {
                     if (_activeTopicList.topics[topicNr - 1].NewTopic)
                     {

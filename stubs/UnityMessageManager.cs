@@ -27,6 +27,14 @@ public class UnityMessageManager : MonoBehaviour
 
     public void SendMessageToRN(string message) => ToApp?.Invoke(message);
 
-    /// <summary>Delivers a message from the app to the OnMessage handlers.</summary>
-    public void onMessage(string message) => OnMessage?.Invoke(message);
+    /// <summary>Delivers a message from the app to each OnMessage handler; one that throws is logged.</summary>
+    public void onMessage(string message)
+    {
+        if (OnMessage == null) return;
+        foreach (MessageDelegate handler in OnMessage.GetInvocationList())
+        {
+            try { handler(message); }
+            catch (Exception e) { Debug.LogError(e.ToString()); }
+        }
+    }
 }
