@@ -8,25 +8,7 @@ using Xunit;
 
 public class TopicListTests : SceneTest
 {
-    /// <summary>A topic whose icon is a small PNG in the test's folder, or a file that is not there.</summary>
-    string Topic(string id, bool iconExists = true, bool isNew = false)
-    {
-        string icon = Path.Combine(DataDir, "source", id + ".png");
-        Directory.CreateDirectory(Path.GetDirectoryName(icon));
-        if (iconExists) File.WriteAllBytes(icon, new Texture2D(2, 3).EncodeToPNG());
-        return $"{{\"title\":\"Title {id}\",\"id\":\"{id}\",\"category\":\"Cat\",\"uri\":\"file://{icon}\",\"newTopic\":{(isNew ? "true" : "false")}}}";
-    }
-
-    static string List(params string[] topics) => "{\"topics\":[" + string.Join(",", topics) + "]}";
-
-    string Icon(string id) => Path.Combine(DataDir, "icons", id);
     string StoredList(string name) => Path.Combine(DataDir, "topiclists", name + ".json");
-
-    void LoadTopics(params string[] topics)
-    {
-        Send("NativeBridge SendJsonToUnity " + List(topics));
-        Wait(0.5f);
-    }
 
     [Fact]
     public void SendJsonToUnityLoadsTopicsAndStoresTheirIconsFromFileAndHttp()
