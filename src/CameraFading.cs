@@ -111,8 +111,6 @@ public class CameraFading : MonoBehaviour
             yield return new WaitForEndOfFrame();
         }
         fadeCR = false;
-        // tmpFadeLength is 0 unless Starting7CR saved a length first.
-        fadeLength = tmpFadeLength; 
 
         if (!fadeIn)
         {
