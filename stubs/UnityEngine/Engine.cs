@@ -43,6 +43,7 @@ namespace UnityEngine
             Shader.globalFloats.Clear();
             QualitySettings.level = 0;
             Handheld.vibrations = 0;
+            SystemInfo.Reset();
             RenderTexture.active = null;
             SceneManagement.SceneManager.Reset();
             foreach (Type type in typeof(Engine).Assembly.GetTypes())

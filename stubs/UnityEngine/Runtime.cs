@@ -67,11 +67,18 @@ namespace UnityEngine
         public static int sleepTimeout { get; set; }
     }
 
+    /// <summary>A device with 1024 MB of graphics memory and this machine's processors; a test may set others.</summary>
     public static class SystemInfo
     {
         public static bool supportsVibration => true;
-        public static int graphicsMemorySize => 1024;
-        public static int processorCount => Environment.ProcessorCount;
+        public static int graphicsMemorySize { get; set; }
+        public static int processorCount { get; set; }
+
+        internal static void Reset()
+        {
+            graphicsMemorySize = 1024;
+            processorCount = Environment.ProcessorCount;
+        }
     }
 
     public static class Handheld
