@@ -78,7 +78,9 @@ public class GameScene
         GameObject cameraObject = Make("MainCamera", Dolly);
         cameraObject.transform.localPosition = new Vector3(0, 0, -10);
         var camera = cameraObject.AddComponent<Camera>();
-        cameraObject.AddComponent<CameraShake>().dollyAnimator = dollyAnimator;
+        var shake = cameraObject.AddComponent<CameraShake>();
+        shake.dollyAnimator = dollyAnimator;
+        shake._shakeAmount = 5f;
         Rooms.woozlePositionSwitcher = positions;
         Rooms.gameroombackground = Make("GameRoomWall").AddComponent<MeshRenderer>();
         foreach (var (gear, axis) in new[] { ("Gear_1", ElementRotation.RotationAxis.Left), ("Gear_2", ElementRotation.RotationAxis.Right) })
