@@ -11,6 +11,11 @@ public static class Program
         var scene = new GameScene(args.Length > 0 ? args[0] : "./data", Console.WriteLine);
         scene.Start();
         string line;
-        while ((line = Console.ReadLine()) != null) scene.Execute(line);
+        while ((line = Console.ReadLine()) != null)
+        {
+            try { scene.Execute(line); }
+            catch (Exception e) when (e is FormatException || e is ArgumentException) { Console.Error.WriteLine("Cannot read line '" + line + "': " + e.Message); }
+            catch (IndexOutOfRangeException) { Console.Error.WriteLine("Cannot read line '" + line + "': a value is missing"); }
+        }
     }
 }
