@@ -14,7 +14,10 @@ public class TopicListTests : SceneTest
     public void SendJsonToUnityLoadsTopicsAndStoresTheirIconsFromFileAndHttp()
     {
         using var server = new HttpListener();
-        int port = 20000 + Environment.ProcessId % 20000;
+        var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
         server.Prefixes.Add($"http://127.0.0.1:{port}/");
         server.Start();
         byte[] png = new Texture2D(4, 4).EncodeToPNG();
