@@ -291,11 +291,6 @@ namespace UnityEngine
             if (coroutine != null) coroutine.done = true;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner)
-        {
-            foreach (Coroutine c in coroutines.Where(c => c.owner == owner)) c.done = true;
-        }
-
         static void Step(Coroutine c)
         {
             while (!c.done)
@@ -377,7 +372,7 @@ namespace UnityEngine
 
         static GameObject CloneObject(GameObject source, Transform parent, Dictionary<object, object> map, List<(Component, Component)> pairs)
         {
-            var clone = new GameObject(source.name) { layer = source.layer, tag = source.tag, selfActive = source.selfActive };
+            var clone = new GameObject(source.name) { layer = source.layer, selfActive = source.selfActive };
             map[source] = clone;
             map[source.transform] = clone.transform;
             pairs.Add((source.transform, clone.transform));

@@ -17,7 +17,6 @@ namespace UnityEngine
         public static int PropertyToID(string name) => Animator.StringToHash(name);
         public static void SetGlobalFloat(int nameID, float value) => globalFloats[nameID] = value;
         public static void SetGlobalFloat(string name, float value) => SetGlobalFloat(PropertyToID(name), value);
-        public static float GetGlobalFloat(string name) => globalFloats.TryGetValue(PropertyToID(name), out float v) ? v : 0f;
     }
 
     public class Material : Object
@@ -53,7 +52,7 @@ namespace UnityEngine
         public int width, height;
     }
 
-    public enum TextureFormat { RGB24, RGBA32, ETC2_RGBA1 }
+    public enum TextureFormat { RGB24, ETC2_RGBA1 }
 
     public class Texture2D : Texture
     {
@@ -317,10 +316,8 @@ namespace UnityEngine
         public void SetFloat(int id, float value) => Set(NameOf(id), value);
         public void SetInteger(string name, int value) => Set(name, value);
         public void SetInteger(int id, int value) => Set(NameOf(id), value);
-        public void SetBool(string name, bool value) => Set(name, value);
         public float GetFloat(string name) => parameters.TryGetValue(name, out object v) && v is float f ? f : 0f;
         public int GetInteger(string name) => parameters.TryGetValue(name, out object v) && v is int i ? i : 0;
-        public bool GetBool(string name) => parameters.TryGetValue(name, out object v) && v is bool b && b;
         public void Play(int stateNameHash, int layer, float normalizedTime) => playedState = stateNameHash;
         public void Play(string stateName) => playedState = StringToHash(stateName);
     }

@@ -49,7 +49,6 @@ namespace UnityEngine
         [NonSerialized] internal bool isAsset;
         [NonSerialized] internal bool selfActive = true;
         public int layer;
-        public string tag = "Untagged";
 
         public GameObject() : this("New Game Object") { }
 
@@ -84,7 +83,6 @@ namespace UnityEngine
     {
         [NonSerialized] public GameObject gameObject;
         public Transform transform => gameObject.transform;
-        public string tag => gameObject.tag;
 
         public override string name
         {
@@ -120,7 +118,6 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
         public void StopCoroutine(Coroutine routine) => Engine.StopCoroutine(routine);
-        public void StopAllCoroutines() => Engine.StopCoroutines(this);
     }
 
     public class ScriptableObject : Object { }
@@ -174,12 +171,6 @@ namespace UnityEngine
         {
             get => rotation.eulerAngles;
             set => rotation = Quaternion.Euler(value);
-        }
-
-        public Vector3 localEulerAngles
-        {
-            get => localRotation.eulerAngles;
-            set => localRotation = Quaternion.Euler(value);
         }
 
         public Vector3 lossyScale => parentTransform == null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale);

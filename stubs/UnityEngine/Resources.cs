@@ -16,7 +16,6 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         public string text;
-        public byte[] bytes;
     }
 
     public static class Resources
@@ -63,7 +62,7 @@ namespace UnityEngine
                     asset = new AudioClip { length = WavLength(data) };
                     break;
                 default:
-                    asset = new TextAsset { text = System.Text.Encoding.UTF8.GetString(data), bytes = data };
+                    asset = new TextAsset { text = System.Text.Encoding.UTF8.GetString(data) };
                     break;
             }
             asset.name = Path.GetFileNameWithoutExtension(file);
@@ -169,7 +168,6 @@ namespace UnityEngine
         }
 
         public override bool keepWaiting => false;
-        public bool isDone => true;
         public float progress => 1f;
         public string text => System.Text.Encoding.UTF8.GetString(bytes);
 

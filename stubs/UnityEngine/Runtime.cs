@@ -11,7 +11,6 @@ namespace UnityEngine
         internal static double timeD, unscaledTimeD;
         public static float timeScale = 1f;
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime => Engine.FrameTime;
         public static int frameCount { get; private set; }
         public static float time => (float)timeD;
         public static float unscaledTime => (float)unscaledTimeD;
@@ -43,7 +42,7 @@ namespace UnityEngine
         public static void LogError(object message) => Engine.Log("Error: " + message);
     }
 
-    public enum RuntimePlatform { Android, IPhonePlayer, WindowsEditor }
+    public enum RuntimePlatform { Android, IPhonePlayer }
 
     public static class Application
     {
@@ -56,7 +55,6 @@ namespace UnityEngine
     public static class SleepTimeout
     {
         public const int NeverSleep = -1;
-        public const int SystemSetting = -2;
     }
 
     public static class Screen
@@ -102,7 +100,6 @@ namespace UnityEngine
         public static void SetInt(string key, int value) => values[key] = value;
         public static string GetString(string key, string defaultValue = "") => values.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
         public static void SetString(string key, string value) => values[key] = value;
-        public static bool HasKey(string key) => values.ContainsKey(key);
         public static void DeleteAll() => values.Clear();
     }
 
@@ -136,8 +133,6 @@ namespace UnityEngine
 
     public class AsyncOperation : YieldInstruction
     {
-        public bool isDone => true;
-        public float progress => 1f;
     }
 
     public struct jvalue { }
