@@ -351,15 +351,9 @@ namespace UnityEngine
             coroutines.RemoveAll(c => c.done);
         }
 
-        internal static Object Instantiate(Object original, Transform parent)
+        /// <summary>Copies a GameObject with its children and components; references inside the copy point into it.</summary>
+        internal static GameObject Instantiate(GameObject source, Transform parent)
         {
-            if (original is Component component) return ((GameObject)Instantiate(component.gameObject, parent)).GetComponent(component.GetType());
-            if (!(original is GameObject source))
-            {
-                var copy = (Object)FieldRules.CloneAsset(original);
-                copy.objectName = original.name + "(Clone)";
-                return copy;
-            }
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             var pairs = new List<(Component from, Component to)>();
             GameObject root = CloneObject(source, null, map, pairs);
@@ -476,16 +470,9 @@ namespace UnityEngine
 
         static IEnumerable<FieldInfo> BuiltInFields(Type type)
         {
-            for (Type t = type; t != null && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(Object); t = t.BaseType)
+            for (Type t = type; t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if (!f.IsNotSerialized && !f.IsInitOnly) yield return f;
-        }
-
-        internal static object CloneAsset(Object original)
-        {
-            object copy = Create(original.GetType());
-            foreach (FieldInfo f in BuiltInFields(original.GetType())) f.SetValue(copy, f.GetValue(original));
-            return copy;
         }
     }
 }

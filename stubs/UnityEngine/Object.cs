@@ -35,12 +35,10 @@ namespace UnityEngine
         public override string ToString() => name + " (" + GetType().Name + ")";
 
         public static void Destroy(Object obj) => Engine.Destroy(obj);
-        public static void Destroy(Object obj, float t) => Engine.Destroy(obj);
         public static void DontDestroyOnLoad(Object target) { }
 
-        public static Object Instantiate(Object original) => Engine.Instantiate(original, null);
-        public static T Instantiate<T>(T original) where T : Object => (T)Engine.Instantiate(original, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.Instantiate(original, parent);
+        public static T Instantiate<T>(T original) where T : Object => (T)(Object)Engine.Instantiate((GameObject)(Object)original, null);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)(Object)Engine.Instantiate((GameObject)(Object)original, parent);
     }
 
     public sealed class GameObject : Object
