@@ -208,7 +208,8 @@ public class BoxClick : MonoBehaviour
         yield return new WaitForSeconds(colorChangeDuration +0.5f);
         ResetColor();
         yield return null;
-        if (topicManager.showSpecial)
+        // A touched special cube is settled here even when a room move has already reverted it.
+        if (topicManager.showSpecial || specialCubeTouched)
         {
             if (specialCubeTouched)
             {

@@ -161,7 +161,12 @@ public class CutsceneSequencePlayer : MonoBehaviour
             // PlayCutscene throws if no listener is subscribed.
             PlayCutscene(sequence[currentIndex]);
         }
-        // The index moves on even when the check fails, so a skip or finish always advances.
+        else
+        {
+            // Nothing is left to play (a skip of the last entry gets here), so the sequence ends.
+            Stop();
+            yield break;
+        }
         currentIndex++;
     }
     public void ContinueSequence()

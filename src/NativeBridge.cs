@@ -120,6 +120,7 @@ public class NativeBridge : MonoBehaviour
             catch (Exception)
             {
             }
+            return;
         }
 
         string newFormattedJson = JsonUtility.ToJson(topicList);
@@ -141,6 +142,7 @@ public class NativeBridge : MonoBehaviour
             catch (Exception)
             {
             }
+            return;
         }
 
         string newFormattedJson = JsonUtility.ToJson(topicList);
@@ -163,7 +165,7 @@ public class NativeBridge : MonoBehaviour
             catch (Exception)
             {
             }
-
+            return;
         }
 
         string newFormattedJson = JsonUtility.ToJson(topicList);
@@ -194,7 +196,7 @@ public class NativeBridge : MonoBehaviour
             catch (Exception)
             {
             }
-
+            return;
         }
         string newFormattedJson = JsonUtility.ToJson(topicList);
         topicManager.AddNewTopics(newFormattedJson);

@@ -32,6 +32,7 @@ public class RandomCutsceneLists : MonoBehaviour
             TextAsset txt = Resources.Load(xmlPath) as TextAsset;
             xmlDocument.LoadXml(txt.text);
             randomList.cutscene.Clear();
+            currentlyLoaded = null;
 
             foreach (System.Xml.XmlNode node in xmlDocument.DocumentElement)
             {

@@ -80,7 +80,9 @@ public class TopicsManager : MonoBehaviour
     {
         // Fresh empty lists, so later code can read them before any topic list is loaded.
         _topicsList = new TopicList();
+        _topicsList.topics = new List<Topic>();
         _activeTopicList = new TopicList();
+        _activeTopicList.topics = new List<Topic>();
         dataPath = DataHandling.instance.GetDevicePath();
 
         // The shuffle counter is kept across sessions, so the special-cube cycle resumes where it
@@ -217,7 +219,8 @@ public class TopicsManager : MonoBehaviour
             Debug.Log("Downloading Texture");
         }
 
-        foreach (Topic t in tl.topics)
+        // A copy, so topics that AddNewTopics appends while this pass runs are not walked here.
+        foreach (Topic t in new List<Topic>(tl.topics))
         {
             yield return UpdateTexture(t);
         }

@@ -219,6 +219,7 @@ public class CutsceneTests : SceneTest
         Assert.Equal(2, lists.LoadXMLList("Cutscenes/Quiz/Animals"));
         Assert.Equal(new[] { "Quiz_Animals_01", "Quiz_Animals_02" }, lists.randomList.cutscene);
         Assert.Equal(-1, lists.LoadXMLList("Cutscenes/Nothing"));
+        Assert.Equal(2, lists.LoadXMLList("Cutscenes/Quiz/Animals"));
 
         var sequence = CutsceneResourceManager.instance.cutsceneSequencePlayer;
         sequence.PlaySequence("[Filler_01, Filler_02]");
@@ -226,5 +227,10 @@ public class CutsceneTests : SceneTest
         sequence.Play();
         Assert.Equal("Sequence is already playing", Replies.Last());
         Assert.Equal("Filler_01", Active.name);
+
+        Send("NativeBridge StopAllScenes", "NativeBridge PlaySequence [Filler_01, Missing_2]");
+        Wait(4f);
+        Assert.Equal("Skipped Missing_2", Replies.Last());
+        Assert.False(sequence.isPlaying);
     }
 }

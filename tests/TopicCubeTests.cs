@@ -151,9 +151,12 @@ public class TopicCubeTests : SceneTest
     [Fact]
     public void TubesWithoutJsonReplyThatItCouldNotBeHandled()
     {
-        StartScene();
-        Send("NativeBridge SetNextTopicsTube");
-        Assert.Equal("Json couldn't be handled", Replies.Last());
+        ShowCubes();
+        int replies = Replies.Count;
+        Send("NativeBridge SetNextTopicsTube", "NativeBridge SetNextTopicsShuffle", "NativeBridge SetNextTopicsVideo", "NativeBridge TopicSelected t1");
+        Wait(1f);
+        Assert.Equal(new[] { "Json couldn't be handled", "Json couldn't be handled", "Json couldn't be handled", "t1 topic selected" }, RepliesSince(replies));
+        Assert.Equal(0, Scene.Topics.currentShuffle);
     }
 
     [Fact]
@@ -195,6 +198,8 @@ public class TopicCubeTests : SceneTest
                     break;
             }
             if (special != "uberraschung") Assert.Equal(File.ReadAllBytes(Icon("t3")), PlaneIcon(2));
+            if (special != "uberraschung") Assert.DoesNotContain("t3 topic selected", Replies);
+            Assert.False(Scene.Bridge.boxClick.specialCubeTouched);
             Dispose();
         }
     }

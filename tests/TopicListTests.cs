@@ -105,6 +105,11 @@ public class TopicListTests : SceneTest
         Assert.Contains("\"id\":\"t9\",\"category\":\"Cat\",\"uri\":\"file://", File.ReadAllText(StoredList("mine")));
         Assert.Contains("\"newTopic\":true", File.ReadAllText(StoredList("mine")));
         Assert.True(File.Exists(Icon("t9")));
+
+        Send("NativeBridge SendJsonToUnity " + List(Topic("t1"), Topic("t2"), Topic("t3")), "NativeBridge AddNewTopics " + List(Topic("t8")));
+        Wait(0.5f);
+        Assert.Equal("Downloading Textures finished", Replies.Last());
+        Assert.True(File.Exists(Icon("t3")));
     }
 
     [Fact]
@@ -150,7 +155,9 @@ public class TopicListTests : SceneTest
     public void ReloadAllTexturesFetchesTheIconsAgain()
     {
         StartScene();
+        Send("NativeBridge ReloadAllTextures");
         LoadTopics(Topic("t1"));
+        Assert.Equal("Downloading Textures finished", Replies.Last());
         File.WriteAllText(Icon("t1"), "stale");
 
         Send("NativeBridge ReloadAllTextures");
@@ -169,8 +176,10 @@ public class TopicListTests : SceneTest
 
         Send("NativeBridge AddNewTopics");
 
-        Assert.Contains("Json couldn't be handled", Replies);
+        Assert.Equal("Json couldn't be handled", Replies.Last());
         Assert.Single(Scene.Topics._topicsList.topics);
+        LoadTopics(Topic("t2"));
+        Assert.True(File.Exists(Icon("t2")));
     }
 
     [Fact]
@@ -193,8 +202,8 @@ public class TopicListTests : SceneTest
     public void UnknownListsAreReportedAndAFailedSaveReachesTheApp()
     {
         StartScene();
-        Send("NativeBridge CheckLocalTopicList nothing", "NativeBridge GetTopicList nothing");
-        Assert.Equal(new[] { "No local topiclist found", "Topiclist with id nothing does not exist." }, RepliesSince(1));
+        Send("NativeBridge CheckLocalTopicList nothing", "NativeBridge GetTopicList nothing", "NativeBridge TopicSelected t1");
+        Assert.Equal(new[] { "No local topiclist found", "Topiclist with id nothing does not exist.", "t1 topic not found" }, RepliesSince(1));
 
         DataHandling.instance.path = Path.Combine(DataDir, "file");
         Directory.CreateDirectory(DataDir);
