@@ -38,8 +38,8 @@ public class GameScene
     public readonly RoomChanging Rooms;
     public readonly GameObject Dolly;
 
-    /// <summary>Builds the scene; the scene wakes with Start.</summary>
-    public GameScene(string dataDir, Action<string> toApp = null)
+    /// <summary>Builds the scene; the scene wakes with Start. assetType: Resource or AssetBundle, where cutscenes come from.</summary>
+    public GameScene(string dataDir, Action<string> toApp = null, string assetType = "Resource")
     {
         Engine.Reset();
         UnityMessageManager.ToApp += message =>
@@ -96,7 +96,7 @@ public class GameScene
         GameObject cutscenes = Make("Cutscenes");
         Cutscenes = cutscenes.AddComponent<CutsceneResourceManager>();
         Cutscenes.woozleGoozleElements.Add(woozle);
-        Cutscenes.assetType = CutsceneResourceManager.AssetType.Resource;
+        Cutscenes.assetType = (CutsceneResourceManager.AssetType)Enum.Parse(typeof(CutsceneResourceManager.AssetType), assetType);
         Cutscenes.automaticCutscene = CutsceneResourceManager.AutomaticCutscene.Off;
         cutscenes.AddComponent<AutomaticCutscenePlayer>();
         var sequencePlayer = cutscenes.AddComponent<CutsceneSequencePlayer>();
@@ -125,7 +125,9 @@ public class GameScene
         touch.boxClick = boxClick;
         touch.camAnimator = dollyAnimator;
 
-        Make("LoadAssetBundles").AddComponent<LoadAssetBundles>();
+        GameObject bundles = Make("LoadAssetBundles");
+        bundles.AddComponent<LoadAssetBundles>().persistenPath = Path.Combine(Path.GetFullPath(dataDir), "cutscenes") + "/";
+        bundles.AddComponent<RandomCutsceneLists>();
 
         GameObject flickerObject = Make("LightFlickerer");
         var flicker = flickerObject.AddComponent<LightFlickerer>();

@@ -143,14 +143,9 @@ public class CutsceneTests : SceneTest
     [Fact]
     public void CutscenesComeFromAssetBundles()
     {
-        string bundles = Path.Combine(DataDir, "Bundles");
-        Directory.CreateDirectory(Path.Combine(bundles, "Filler"));
-        File.WriteAllText(Path.Combine(bundles, "Filler", "filler_01"), "Cutscenes/Filler/Filler_01\n");
-        StartScene(scene =>
-        {
-            scene.Cutscenes.assetType = CutsceneResourceManager.AssetType.AssetBundle;
-            GameObject.Find("LoadAssetBundles").GetComponent<LoadAssetBundles>().persistenPath = bundles + "/";
-        });
+        Directory.CreateDirectory(Path.Combine(DataDir, "cutscenes", "filler"));
+        File.WriteAllText(Path.Combine(DataDir, "cutscenes", "filler", "filler_01"), "Cutscenes/Filler/Filler_01\n");
+        StartScene(assetType: "AssetBundle");
 
         Send("NativeBridge PlayScene Filler_01");
         Wait(0.2f);

@@ -14,9 +14,9 @@ public abstract class SceneTest : IDisposable
     protected readonly List<string> Logs = new List<string>();
     protected GameScene Scene;
 
-    protected GameScene StartScene(Action<GameScene> beforeWake = null)
+    protected GameScene StartScene(Action<GameScene> beforeWake = null, string assetType = "Resource")
     {
-        Scene = new GameScene(DataDir);
+        Scene = new GameScene(DataDir, null, assetType);
         Engine.LogSink = Logs.Add;
         beforeWake?.Invoke(Scene);
         Scene.Start();
