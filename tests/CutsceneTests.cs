@@ -145,6 +145,8 @@ public class CutsceneTests : SceneTest
     {
         Directory.CreateDirectory(Path.Combine(DataDir, "cutscenes", "filler"));
         File.WriteAllText(Path.Combine(DataDir, "cutscenes", "filler", "filler_01"), "Cutscenes/Filler/Filler_01\n");
+        Directory.CreateDirectory(Path.Combine(DataDir, "cutscenes", "quiz", "animals"));
+        File.WriteAllText(Path.Combine(DataDir, "cutscenes", "quiz", "animals", "quiz_animals_02"), "Cutscenes/Quiz/Animals/Quiz_Animals_02\n");
         StartScene(assetType: "AssetBundle");
 
         Send("NativeBridge PlayScene Filler_01");
@@ -158,6 +160,10 @@ public class CutsceneTests : SceneTest
         Assert.Contains("Skipped Filler_01", Replies);
         Assert.Equal("Filler_01", Active.name);
         Assert.True(Active.isActive);
+
+        Send("LoadAssetBundles LoadRandomAssetBundleCutscene Cutscenes/Quiz/Animals");
+        Wait(0.2f);
+        Assert.Equal("Quiz_Animals_02", Active.name);
     }
 
     [Fact]
