@@ -129,13 +129,12 @@ public class Auto_Quality_FPS : MonoBehaviour
 
     private void SetQualitySettingsAndroid()
     {
-        // Memory is in MB. Low memory with a high core count falls to tier 2, and the 2024 cut-off
-        // sends 2048 MB devices to tier 2 as well.
+        // Memory is in MB. Low memory with a high core count gets tier 1, as does up to 2048 MB.
         if (SystemInfo.graphicsMemorySize <= 512 && SystemInfo.processorCount <= 4)
         {
             LoadSettingsAndroid(0);
         }
-        else if (SystemInfo.graphicsMemorySize > 512 && SystemInfo.graphicsMemorySize <= 2024)
+        else if (SystemInfo.graphicsMemorySize <= 2048)
         {
             LoadSettingsAndroid(1);
         }

@@ -19,10 +19,9 @@ public class BackgroundFlicker : MonoBehaviour
 
     private void Awake()
     {
-        // Awake forces the light state no matter what the dark field says, so the first toggle
-        // after start may set the same state again.
-        shaderMaterial.SetFloat("Vector1_520F2356", 0);
-        shaderMaterial.SetFloat("Vector1_32A82D83", 1);
+        // The shader starts in the state the dark field says, so the first toggle changes it.
+        shaderMaterial.SetFloat("Vector1_520F2356", dark ? 1 : 0);
+        shaderMaterial.SetFloat("Vector1_32A82D83", dark ? 0 : 1);
     }
 
     [ContextMenu("Toggle background")]

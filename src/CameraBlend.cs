@@ -45,7 +45,9 @@ public class CameraBlend : MonoBehaviour
             _targetCamera = 2;
         }
         
-        if (_currentCamera != _targetCamera)
+        // An unfinished move also runs on when its target is set back to the current camera, so
+        // it always ends.
+        if (_currentCamera != _targetCamera || !_finished)
         {
             // A new transition captures the start time and position only when the previous one has
             // finished. A target change mid-move keeps the old start time and jumps partway along

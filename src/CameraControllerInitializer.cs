@@ -47,6 +47,11 @@ public class CameraControllerInitializer : MonoBehaviour
         screenHeigth = PlayerPrefs.GetInt("screenHeight", 1080);
         InitializeCameraFallback();
     }
+
+    private void OnDestroy()
+    {
+        GameManager.OnSetGlobalResolution -= SetDeviceCameraController;
+    }
   
     [ContextMenu("DeleteKeys")]
     public void DeleteKeys()

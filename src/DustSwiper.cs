@@ -381,7 +381,7 @@ public class DustSwiper : MonoBehaviour
         _points.Clear();
         timer = 0f;
         
-        if((GameManager.instance.cameraView == GameManager.CameraView.Topic) && (GameManager.instance.cameraView == GameManager.CameraView.Chat))
+        if((GameManager.instance.cameraView == GameManager.CameraView.Topic) || (GameManager.instance.cameraView == GameManager.CameraView.Chat))
         {
             CutsceneResourceManager.instance.AutomaticRandomCutscene = true;   
         }

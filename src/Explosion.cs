@@ -195,6 +195,8 @@ public class Explosion : MonoBehaviour
 
         Texture2D newTexture = new Texture2D(1, 1, TextureFormat.ETC2_RGBA1, false);
         newTexture.LoadImage(newBytes);
+        // The image of an explosion that is still showing is freed before it is replaced.
+        Destroy(thirdLayerMat.mainTexture);
         thirdLayerMat.mainTexture = newTexture;
 
         if (!Application.isEditor)
@@ -385,6 +387,7 @@ public class Explosion : MonoBehaviour
         texture = screenShot;
         cam.targetTexture = null;
         RenderTexture.active = null;
+        Destroy(rt);
         
         return screenShot;
     }

@@ -29,7 +29,8 @@ public class GyroCam : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-
+        // EnableGyro and DisableGyro use the animator before any gyro set-up has run.
+        camAnimator = GetComponent<Animator>();
     }
 
     private IEnumerator DelayedGyro()
@@ -57,7 +58,7 @@ public class GyroCam : MonoBehaviour
     [ContextMenu("ResetGyro")]
     public void ResetGyro()
     {
-        // Does nothing until DelayedGyro has run, because camAnimator is null before then.
+        // Does nothing until DelayedGyro has run.
         if (gyroInit)
             StartCoroutine(GyroReset());
     }

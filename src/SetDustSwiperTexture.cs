@@ -19,6 +19,11 @@ public class SetDustSwiperTexture : MonoBehaviour
         screenHeight = GameManager.instance.screenHeight;
     }
 
+    void OnDestroy()
+    {
+        GameManager.OnSetGlobalResolution -= SetResolutionScale;
+    }
+
     /// <summary>
     /// Only stores the size; the render texture is rebuilt in SetNewtexture, which uses Screen size
     /// instead.
@@ -43,8 +48,9 @@ public class SetDustSwiperTexture : MonoBehaviour
         //Aktuelles Rendertarget freigeben / löschen
         if (_renderToTextureCam.targetTexture != null)
         {
-            // Frees the old texture's GPU memory before it is replaced.
+            // Frees the old texture's GPU memory and the texture itself before it is replaced.
             _renderToTextureCam.targetTexture.Release();
+            Destroy(_renderToTextureCam.targetTexture);
         }
 
         //Neue Textur als Rendertarget erstellen

@@ -155,7 +155,7 @@ public class AppStartTests : SceneTest
     [Fact]
     public void AppStartRules()
     {
-        foreach (var (memory, cores, tier) in new[] { (512, 4, 0), (512, 8, 2), (513, 2, 1), (2024, 8, 1), (2048, 2, 2) })
+        foreach (var (memory, cores, tier) in new[] { (512, 4, 0), (512, 8, 1), (513, 2, 1), (2048, 8, 1), (2049, 2, 2) })
         {
             StartScene(_ =>
             {

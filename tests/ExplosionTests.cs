@@ -37,6 +37,11 @@ public class ExplosionTests : SceneTest
         Assert.True(Explosion.canvas.activeSelf);
         Wait(0.2f);
         Assert.False(Explosion.canvas.activeSelf);
+
+        Texture first = Explosion.thirdLayerMat.mainTexture;
+        Send("NativeBridge GameExplosionWin " + Png);
+        Engine.Frame();
+        Assert.True(first == null);
     }
 
     [Fact]
@@ -108,6 +113,7 @@ public class ExplosionTests : SceneTest
         Wait(1f);
         Assert.False(Swiper.activeSelf);
         Assert.Equal("DustSwipe finished", Replies.Last());
+        Assert.True(CutsceneResourceManager.instance.AutomaticRandomCutscene);
         Assert.False(TouchManager.instance.SwipeEnabled);
         Wait(2.1f);
         Assert.True(TouchManager.instance.SwipeEnabled);

@@ -102,6 +102,11 @@ public class RoomTests : SceneTest
         Assert.Same(Resources.Load("Animation/CameraControllerTablet"), Dolly.runtimeAnimatorController);
         Assert.Equal("Tablet", PlayerPrefs.GetString("Device"));
         Assert.True(GameManager.instance.cameraInitialized);
+
+        Object.Destroy(controller.gameObject);
+        Send("NativeBridge Starting");
+        Wait(1.1f);
+        Assert.Single(Replies, r => r.StartsWith("Set Camera Controller"));
     }
 
     [Fact]
