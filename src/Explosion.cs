@@ -77,6 +77,12 @@ public class Explosion : MonoBehaviour
         UpdateScreenValues(screenWidth, screenHeigth);
     }
 
+    private void OnDestroy()
+    {
+        Cutscene.OnCutsceneStopped -= PlaySceneFinished;
+        GameManager.OnSetGlobalResolution -= SetResolutionScale;
+    }
+
 
     private void SetResolutionScale(int width, int heigth)
     {
