@@ -28,9 +28,12 @@ public class AdditionalCutsceneElements : MonoBehaviour
 
     private void Awake()
     {
-        // The static event is never unsubscribed, so this handler stays registered after the
-        // object is destroyed.
         Cutscene.OnCutsceneStopped += PlaySceneFinished;
+    }
+
+    private void OnDestroy()
+    {
+        Cutscene.OnCutsceneStopped -= PlaySceneFinished;
     }
 
     private void Update()
@@ -41,6 +44,9 @@ public class AdditionalCutsceneElements : MonoBehaviour
     public void ShowSpiderwebs()
     {
         tmpObject = Instantiate(Resources.Load("Prefabs/Spiderwebs", typeof(GameObject)) as GameObject);
+        // The materials instanced for the previous web are freed before new ones are made.
+        Destroy(web1);
+        Destroy(web2);
         web1 = tmpObject.transform.Find("Spiderweb_1").gameObject.GetComponent<Renderer>().material;
         web2 = tmpObject.transform.Find("Spiderweb_2").gameObject.GetComponent<Renderer>().material;
         spiderwebCRFallback = StartCoroutine(SpiderwebCR());

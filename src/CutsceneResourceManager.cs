@@ -74,8 +74,8 @@ public class CutsceneResourceManager : MonoBehaviour
     public void StopActiveCutscene()
     {
         // Rewinding the voice audio keeps the next cutscene from starting partway through the
-        // clip.
-        if (activeCutscene.isActive)
+        // clip. A cutscene destroyed by a failed load is no longer there to stop.
+        if (activeCutscene != null && activeCutscene.isActive)
         {
             activeCutscene.Stop();
             AudioManager.instance.woozleAudio.time = 0f;
@@ -124,13 +124,16 @@ public class CutsceneResourceManager : MonoBehaviour
     void Awake()
     {
 
-        // A duplicate destroys its own object, but the code below still runs on it for that frame.
+        // A duplicate destroys its own object and stops here, so only the kept instance subscribes.
         if (instance == null)
             instance = this;
         else if (instance != this)
+        {
             Destroy(gameObject);
+            return;
+        }
         DontDestroyOnLoad(gameObject);
-        // These are static events, so any later instance that is destroyed stays subscribed.
+        // These are static events; the kept instance lives on across scene loads.
         Cutscene.OnCutsceneStarted += PlayCutsceneStarted;
         Cutscene.OnCutsceneStopped += PlaySceneFinished;
         CutsceneSequencePlayer.PlayCutscene += LoadCutsceneFromResource;
@@ -335,13 +338,14 @@ public class CutsceneResourceManager : MonoBehaviour
         {
             case AUTOMATIC_RANDOM_CHAT:
                 var numberChat = randomCutsceneLists.LoadXMLList(xmlPath);
-                // Unlike LoadRandomCutscene, a zero count is not checked here, so
-                // Random.Range(0,0) gives 0 and indexing an empty list throws.
-                StartCoroutine(GrabRandomScene(numberChat, randomCutsceneLists.randomList.cutscene));
+                // As in LoadRandomCutscene, an empty or missing list plays nothing.
+                if (numberChat > 0)
+                    StartCoroutine(GrabRandomScene(numberChat, randomCutsceneLists.randomList.cutscene));
                 break;
             case AUTOMATIC_RANDOM_TOPIC:
                 var numberTopics = randomCutsceneLists.LoadXMLList(xmlPath);
-                StartCoroutine(GrabRandomScene(numberTopics, randomCutsceneLists.randomList.cutscene));
+                if (numberTopics > 0)
+                    StartCoroutine(GrabRandomScene(numberTopics, randomCutsceneLists.randomList.cutscene));
                 break;
         }
 

@@ -64,9 +64,11 @@ public class CutsceneSequencePlayer : MonoBehaviour
             sequenceID = sequenceID.Replace(c, string.Empty);
         }
 
-        // The list is replaced even while playing, but Play then refuses, so a running sequence
-        // goes on with the new list.
-        sequence = sequenceID.Split(',').ToList();
+        // A running sequence keeps its list; Play then refuses the new one.
+        if (!isPlaying)
+        {
+            sequence = sequenceID.Split(',').ToList();
+        }
 
         Play();
     }

@@ -68,11 +68,13 @@ public class GameManager : MonoBehaviour
 
     private void Awake()
     {
-        // The first instance wins and later copies destroy themselves, but the copy still runs the
-        // rest of Awake, so it also subscribes to sceneLoaded.
+        // The first instance wins; later copies destroy themselves and stop here.
         if (instance == null) instance = this;
         else if (instance != this)
+        {
             Destroy(gameObject);
+            return;
+        }
 
         DontDestroyOnLoad(gameObject);
         // Overrides whatever screen size was set in the Inspector with the last size saved by

@@ -37,11 +37,11 @@ public class LoadAssetBundles : MonoBehaviour
         }
         else if (instance != this)
         {
+            // A duplicate stops here and loads no bundle.
             Destroy(gameObject);
+            return;
         }
 
-        // Runs even on a duplicate that was just marked for destruction. Destroy takes effect at
-        // the end of the frame.
         DontDestroyOnLoad(gameObject);
 
         GenerateAssetbundlePath();
@@ -95,7 +95,7 @@ public class LoadAssetBundles : MonoBehaviour
 
         // Version 0 with LoadFromCacheOrDownload means that once a path is cached, that cached
         // copy is reused.
-        using (WWW www = WWW.LoadFromCacheOrDownload(path.ToLower(), 0))
+        using (WWW www = WWW.LoadFromCacheOrDownload(path, 0))
         {
             Debug.Log(www.progress);
             yield return www;
@@ -148,7 +148,8 @@ public class LoadAssetBundles : MonoBehaviour
         }
         yield return null;
 
-        string loadingPath = persistenPath + path + "/" + cutScene.ToLower();
+        // Bundle folders and files are lower case; the device path before them keeps its case.
+        string loadingPath = persistenPath + (path + "/" + cutScene).ToLower();
         Debug.Log("Try to load: " + loadingPath);
         // Bundle names are compared case-insensitively because load paths are lower-cased.
         if (currentlyLoadedAssetBundle != null && string.Equals(currentlyLoadedAssetBundle.name, cutScene, System.StringComparison.OrdinalIgnoreCase))
@@ -178,7 +179,7 @@ public class LoadAssetBundles : MonoBehaviour
     {
         if (Application.isEditor)
             Debug.Log("Try to download: " + path);
-        using (WWW www = WWW.LoadFromCacheOrDownload(path.ToLower(), 0))
+        using (WWW www = WWW.LoadFromCacheOrDownload(path, 0))
         {
             yield return www;
 
@@ -253,19 +254,20 @@ public class LoadAssetBundles : MonoBehaviour
         Debug.Log("Grab random from bundle");
         int cutsceneCount = GetComponent<RandomCutsceneLists>().LoadXMLList(category);
         Debug.Log(cutsceneCount);
-        if (cutsceneCount != -1) {
+        if (cutsceneCount > 0) {
             StartCoroutine(GrabRandomScene(cutsceneCount));
         }
     }
 
     IEnumerator GrabRandomScene(int cutsceneCount) {
         int randomAni = Random.Range(0, cutsceneCount);
-        // Never repeats the previous pick. With cutsceneCount equal to 1 and lastRandom 0, this
-        // loop never ends.
-        while (randomAni == lastRandom) {
-            Debug.Log("Generate new");
-            randomAni = Random.Range(0, cutsceneCount);
-            yield return new WaitForEndOfFrame();
+        // With two or more scenes the previous pick is never repeated; a single scene may repeat.
+        if (cutsceneCount > 1) {
+            while (randomAni == lastRandom) {
+                Debug.Log("Generate new");
+                randomAni = Random.Range(0, cutsceneCount);
+                yield return new WaitForEndOfFrame();
+            }
         }
 
         lastRandom = randomAni;
@@ -288,7 +290,7 @@ public class LoadAssetBundles : MonoBehaviour
         {
             Debug.Log("This now");
             //Stop current cutscene if it is active
-            if (CutsceneResourceManager.instance.activeCutscene.isActive)
+            if (CutsceneResourceManager.instance.activeCutscene != null && CutsceneResourceManager.instance.activeCutscene.isActive)
             {
                 CutsceneResourceManager.instance.activeCutscene.Stop();
             }
@@ -366,11 +368,10 @@ public class LoadAssetBundles : MonoBehaviour
     {
         try
         {
-            // If currentlyLoadedAssetBundle is null this throws before the second bundle is
-            // reached, and the catch leaves the second bundle loaded.
-            currentlyLoadedAssetBundle.Unload(true);
+            // Either bundle may be missing, e.g. after a failed download; the other is still unloaded.
+            if (currentlyLoadedAssetBundle != null) currentlyLoadedAssetBundle.Unload(true);
             currentlyLoadedAssetBundle = null;
-            unloadLoadedAssetBundle.Unload(true);
+            if (unloadLoadedAssetBundle != null) unloadLoadedAssetBundle.Unload(true);
             unloadLoadedAssetBundle = null;
         }
         catch (System.Exception e)

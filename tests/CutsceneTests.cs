@@ -147,8 +147,12 @@ public class CutsceneTests : SceneTest
         File.WriteAllText(Path.Combine(DataDir, "cutscenes", "filler", "filler_01"), "Cutscenes/Filler/Filler_01\n");
         Directory.CreateDirectory(Path.Combine(DataDir, "cutscenes", "quiz", "animals"));
         File.WriteAllText(Path.Combine(DataDir, "cutscenes", "quiz", "animals", "quiz_animals_02"), "Cutscenes/Quiz/Animals/Quiz_Animals_02\n");
-        StartScene(assetType: "AssetBundle");
+        StartScene(_ => Resources.Register("Topics/RandomList", new TextAsset { text = "<randomlists><list name='Cutscenes/Filler'><cutscene>Filler_01</cutscene></list>"
+            + "<list name='Cutscenes/Quiz/Animals'><cutscene>Quiz_Animals_01</cutscene><cutscene>Quiz_Animals_02</cutscene></list></randomlists>" }), "AssetBundle");
 
+        Send("LoadAssetBundles LoadRandomAssetBundleCutscene Cutscenes/Filler");
+        Wait(0.2f);
+        Assert.Equal("Filler_01", Active.name);
         Send("NativeBridge PlayScene Filler_01");
         Wait(0.2f);
         Assert.Equal("Filler_01", Active.name);
@@ -213,6 +217,8 @@ public class CutsceneTests : SceneTest
     public void CutsceneRules()
     {
         StartScene();
+        new GameObject("Cutscenes").AddComponent<CutsceneResourceManager>();
+        Engine.Frame();
         var lists = GameObject.Find("Cutscenes").GetComponent<RandomCutsceneLists>();
         Assert.Equal(3, lists.LoadXMLList("Cutscenes/Filler"));
         Assert.Equal("Cutscenes/Filler", lists.currentlyLoaded);
@@ -228,6 +234,11 @@ public class CutsceneTests : SceneTest
         sequence.Play();
         Assert.Equal("Sequence is already playing", Replies.Last());
         Assert.Equal("Filler_01", Active.name);
+        while (Active.isActive) Engine.Frame();
+        Send("NativeBridge PlaySequence [Knock_Knock_1, Knock_Knock_2]");
+        Wait(0.2f);
+        Assert.Equal("Sequence is already playing", Replies.Last());
+        Assert.Equal("Filler_02", Active.name);
 
         Send("NativeBridge StopAllScenes", "NativeBridge PlaySequence [Filler_01, Missing_2]");
         Wait(4f);
