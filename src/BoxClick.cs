@@ -305,6 +305,8 @@ public class BoxClick : MonoBehaviour
         AudioManager.instance.TouchCube();
         yield return new WaitForSeconds(0.3f);
 
+        // A highlighted topic cube fades back to its default colour.
+        ResetColor();
         touchedCube = 5;
         hitTopic = false;
         startTopic = false;

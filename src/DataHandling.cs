@@ -62,9 +62,8 @@ public class DataHandling : MonoBehaviour
 
     public string DeleteFilesAtPath(string path)
     {
-        // This checks the parent directory; a file at path is deleted, else path as a directory,
-        // recursively.
-        if (Directory.Exists(Path.GetDirectoryName(path)))
+        // A file at path is deleted, else path as a directory, recursively.
+        if (File.Exists(path) || Directory.Exists(path))
         {
             DirectoryInfo di = new DirectoryInfo(path);
             try

@@ -98,9 +98,6 @@ public class LocalTopicTesting : MonoBehaviour
         nativebridge.SendJsonToUnity(allTopics);
     }
 
-    /// <summary>
-    /// Shares its context-menu label with GetStoredList below.
-    /// </summary>
     [ContextMenu("LoadAllTopicsfrom")]
     public void TestList()
     {
@@ -109,7 +106,7 @@ public class LocalTopicTesting : MonoBehaviour
 
     
 
-    [ContextMenu("LoadAllTopicsfrom")]
+    [ContextMenu("GetStoredList")]
     public void GetStoredList()
     {
         Debug.Log(topicsManager.GetTopicList(topicsManager.testlistname));

@@ -34,12 +34,13 @@ public class NativeBridge : MonoBehaviour
 
 	void Awake()
 	{
-		// Every host message goes to all four handlers below, in this order. One string is
-		// therefore treated as a scene id, topic JSON, shuffle JSON and topic id at once.
-		UnityMessageManager.Instance.OnMessage += PlayScene;
-		UnityMessageManager.Instance.OnMessage += SendJsonToUnity;
-		UnityMessageManager.Instance.OnMessage += SetNextTopicsShuffle;
-		UnityMessageManager.Instance.OnMessage += TopicSelected;
+		// A host message that is a JSON object goes to the two topic list handlers, any other to the
+		// scene and topic id handlers, so no handler is given a message of the other kind.
+		UnityMessageManager.Instance.OnMessage += message =>
+		{
+			if (message.TrimStart().StartsWith("{\"")) { SendJsonToUnity(message); SetNextTopicsShuffle(message); }
+			else { PlayScene(message); TopicSelected(message); }
+		};
 		// Static event, so this fires for every Slate cutscene that stops, not only those started
 		// here.
 		Slate.Cutscene.OnCutsceneStopped += PlaySceneFinished;
@@ -390,7 +391,7 @@ public class NativeBridge : MonoBehaviour
     public void TopicSelected(string id)
     {
         // Strips JSON-style wrapping, e.g. "[ {42} ]" becomes "42". This handler sees every host
-        // message, so other payloads reach VoiceBoxTrigger too.
+        // message that is not a JSON object, so scene ids reach VoiceBoxTrigger too.
         string[] undesiredStrings = { "[", "]", "{", "}", " " };
 
         foreach (string stringToReplace in undesiredStrings)

@@ -227,10 +227,15 @@ public class TopicsManager : MonoBehaviour
         // counter counts only icons that were missing on disk in this pass. It restarts at 0 for
         // each pass.
         counter = 0;
+        // Cleared before a retry pass may start below, which sets it again while it runs.
+        loadingTopicSprites = false;
         try
         {
             if (!loadingIssue)
             {
+                // A pass without failures clears the retry state, as giving up does.
+                reloadAttempt = 0;
+                missingIcon.topics.Clear();
                 Debug.Log("Downloading Textures finished");
                 UnityMessageManager.Instance.SendMessageToRN("Downloading Textures finished");
             }
@@ -265,7 +270,6 @@ public class TopicsManager : MonoBehaviour
         {
 
         }
-        loadingTopicSprites = false;
         yield return null;
 
     }
@@ -592,7 +596,7 @@ public class TopicsManager : MonoBehaviour
                 // SetNewTexture; so is a topic that was not found.
                 if (id != 1 && preloadedTopic != null)
                 {
-                    if (_activeTopicList.topics[topicNr - 1].NewTopic)
+                    if (topic.NewTopic)
                     {
                         TopicCubeManager.instance.HighlightCube(topicNr - 1);
                     }

@@ -76,7 +76,9 @@ public class TouchManager : MonoBehaviour
         }
         else if (instance != this)
         {
+            // A duplicate stops here, so it is never subscribed to the events below.
             Destroy(gameObject);
+            return;
         }
 
         DontDestroyOnLoad(gameObject);

@@ -27,14 +27,10 @@ public class UnityMessageManager : MonoBehaviour
 
     public void SendMessageToRN(string message) => ToApp?.Invoke(message);
 
-    /// <summary>Delivers a message from the app to each OnMessage handler; one that throws is logged.</summary>
+    /// <summary>Delivers a message from the app to the OnMessage handlers; one that throws ends the delivery and is logged.</summary>
     public void onMessage(string message)
     {
-        if (OnMessage == null) return;
-        foreach (MessageDelegate handler in OnMessage.GetInvocationList())
-        {
-            try { handler(message); }
-            catch (Exception e) { Debug.LogError(e.ToString()); }
-        }
+        try { OnMessage?.Invoke(message); }
+        catch (Exception e) { Debug.LogError(e.ToString()); }
     }
 }

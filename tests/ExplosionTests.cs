@@ -94,6 +94,7 @@ public class ExplosionTests : SceneTest
     public void WipingDrawsALineADragAndAfterFourSecondsTheDustFadesAndSwipesComeBack()
     {
         StartScene();
+        new GameObject("TouchManager").AddComponent<TouchManager>();
         Send("NativeBridge GameExplosionWin " + Png);
         Wait(1.6f);
         Assert.True(Swiper.activeSelf);
@@ -117,6 +118,7 @@ public class ExplosionTests : SceneTest
         Assert.False(TouchManager.instance.SwipeEnabled);
         Wait(2.1f);
         Assert.True(TouchManager.instance.SwipeEnabled);
+        Assert.DoesNotContain(Logs, l => l.Contains("couldn't be started"));
     }
 
     [Fact]

@@ -54,7 +54,7 @@ public class TopicCubeTests : SceneTest
         ShowCubes();
         int logged = Logs.Count;
 
-        Send("NativeBridge SetNextTopicsTube " + List(Topic("unknown"), Topic("t5"), Topic("t6"), Topic("t1")));
+        Send("NativeBridge SetNextTopicsTube " + List(Topic("unknown"), Topic("t5"), Topic("t6", isNew: true), Topic("t1")));
         Assert.Equal("Transition_Throwing", CutsceneResourceManager.instance.activeCutscene.name);
         Wait(1.1f);
         Assert.Contains("Disappear", Cubes.incomingCubes.GetComponent<Animator>().triggers);
@@ -62,6 +62,8 @@ public class TopicCubeTests : SceneTest
 
         Assert.Equal(new[] { "t5", "t6", "t1" }.Select(id => File.ReadAllBytes(Icon(id))), Enumerable.Range(0, 3).Select(PlaneIcon));
         Assert.DoesNotContain(Logs.Skip(logged), l => l.Contains("Exception"));
+        Assert.True(Highlighted(1));
+        Assert.False(Highlighted(2));
     }
 
     [Fact]
@@ -111,6 +113,7 @@ public class TopicCubeTests : SceneTest
         Send("message t3");
         Wait(0.8f);
         Assert.Equal("t3 topic selected", Replies.Last());
+        Assert.StartsWith("{", Scene.Topics.jsonAllTopics);
 
         Send("NativeBridge TopicSelected t9");
         Assert.Equal("t9 topic not found", Replies.Last());

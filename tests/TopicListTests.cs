@@ -48,6 +48,7 @@ public class TopicListTests : SceneTest
         Assert.Equal(2, Scene.Topics._topicsList.topics.Count);
         Assert.True(File.Exists(Icon("t2")));
         Assert.Contains("Downloading Textures finished", Replies);
+        Assert.DoesNotContain("Cutscene not found", Replies);
     }
 
     [Fact]
