@@ -225,7 +225,7 @@ public class CutsceneResourceManager : MonoBehaviour
                     nextCutscene = Instantiate(nextCutscene);
                     // The instance is renamed to the requested ID, which replaces Unity's
                     // "(Clone)" suffix.
-                    nextCutscene.name = cutScene.ToString();
+                    nextCutscene.name = cutScene;
 
                     nextCutscene.transform.parent = cutsceneGO.transform;
                     activeCutscene = nextCutscene.GetComponent<Cutscene>();

@@ -177,8 +177,8 @@ public class CutsceneSequencePlayer : MonoBehaviour
         {
             // currentIndex already points past the scene that played, so this names the next entry
             // and throws at the end of the list, which the catch swallows.
-            UnityMessageManager.Instance.SendMessageToRN("Skipped " + sequence[currentIndex].ToString());
-            Debug.Log("Skipped " + sequence[currentIndex].ToString());
+            UnityMessageManager.Instance.SendMessageToRN("Skipped " + sequence[currentIndex]);
+            Debug.Log("Skipped " + sequence[currentIndex]);
 
         }
         catch (Exception)

@@ -100,7 +100,7 @@ public class Explosion : MonoBehaviour
     private void CalculateScale(int width, int height)
     {
         float expectedraito = 16f / 9f;
-        float raito = (float)width / (float)height;
+        float raito = (float)width / height;
         float scaleFactor = raito / expectedraito;
         float textScalefactor = scaleFactor;
         if (scaleFactor > 1)

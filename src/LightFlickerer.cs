@@ -118,7 +118,7 @@ public class LightFlickerer : MonoBehaviour {
         lastSum += newVal;
         // Moving average of the last smoothing samples: with 0.7, 0.9 and 0.8 queued the alpha is
         // 0.8.
-        _darkAmount = lastSum / (float)smoothQueue.Count;
+        _darkAmount = lastSum / smoothQueue.Count;
         _uiImage.color = new Color(0, 0, 0, _darkAmount);
     }
 
@@ -147,7 +147,7 @@ public class LightFlickerer : MonoBehaviour {
         float newVal = Random.Range(_minTV, _maxTV);
         smoothQueue.Enqueue(newVal);
         lastSum += newVal;
-        _darkAmount = lastSum / (float)smoothQueue.Count;
+        _darkAmount = lastSum / smoothQueue.Count;
         // The light intensity is the moving average of values drawn between _minTV and _maxTV.
         tvLight.GetComponent<Light>().intensity = _darkAmount;
     }

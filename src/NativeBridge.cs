@@ -110,7 +110,7 @@ public class NativeBridge : MonoBehaviour
     {
         // Parsing and re-serialising through TopicList drops every field TopicList does not
         // declare before the manager sees the JSON.
-        TopicList topicList = (TopicList)JsonUtility.FromJson<TopicList>(json);
+        TopicList topicList = JsonUtility.FromJson<TopicList>(json);
 
         if (topicList == null)
         {
@@ -132,7 +132,7 @@ public class NativeBridge : MonoBehaviour
     public void SetNextTopicsShuffle(string json)
     {
         // Same TopicList round trip as SetNextTopicsTube.
-        TopicList topicList = (TopicList)JsonUtility.FromJson<TopicList>(json);
+        TopicList topicList = JsonUtility.FromJson<TopicList>(json);
 
         if (topicList == null)
         {
@@ -155,7 +155,7 @@ public class NativeBridge : MonoBehaviour
 
     public void SetNextTopicsVideo(string json)
     {
-        TopicList topicList = (TopicList)JsonUtility.FromJson<TopicList>(json);
+        TopicList topicList = JsonUtility.FromJson<TopicList>(json);
 
         if (topicList == null)
         {
@@ -187,7 +187,7 @@ public class NativeBridge : MonoBehaviour
     }
     public void AddNewTopics(string json)
     {
-        TopicList topicList = (TopicList)JsonUtility.FromJson<TopicList>(json);
+        TopicList topicList = JsonUtility.FromJson<TopicList>(json);
         if (topicList == null)
         {
             try

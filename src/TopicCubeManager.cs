@@ -84,7 +84,7 @@ public class TopicCubeManager : MonoBehaviour
         // start the throwing cutscene and keep the existing cubes.
         if (incomingCubes == null)
         {
-            incomingCubes = (GameObject)Instantiate(topicCubes);
+            incomingCubes = Instantiate(topicCubes);
             incomingCubes.transform.parent = gameObject.transform;
             StartCoroutine(DelayedAnimationCall(1f, appearTrigger));
         }

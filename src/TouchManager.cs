@@ -143,7 +143,7 @@ public class TouchManager : MonoBehaviour
             if (Physics.Raycast(ray, out hit, 1000, combinedLayerMask))
             {
                 boxClick.hitTopic = true;
-                boxClick.HandleBoxHit(hit.collider.name.ToString());
+                boxClick.HandleBoxHit(hit.collider.name);
             }
         }
         else if (Input.GetMouseButtonUp(0)) // left mouse up
@@ -167,7 +167,7 @@ public class TouchManager : MonoBehaviour
                     if (Physics.Raycast(ray, out hit, 1000, combinedLayerMask))
                     {
                         boxClick.startTopic = true;
-                        boxClick.HandleBoxHit(hit.collider.name.ToString());
+                        boxClick.HandleBoxHit(hit.collider.name);
                     }
                     else
                     {
@@ -239,7 +239,7 @@ public class TouchManager : MonoBehaviour
                 if (Physics.Raycast(ray, out hit, 1000, combinedLayerMask) && !GameManager.instance.dustswiper.activeInHierarchy)
                 {
                     boxClick.hitTopic = true;
-                    boxClick.HandleBoxHit(hit.collider.name.ToString());
+                    boxClick.HandleBoxHit(hit.collider.name);
                 }
             }
 
@@ -278,7 +278,7 @@ public class TouchManager : MonoBehaviour
                         if (Physics.Raycast(ray, out hit, 1000, combinedLayerMask) && !GameManager.instance.dustswiper.activeInHierarchy)
                         {
                             boxClick.startTopic = true;
-                            boxClick.HandleBoxHit(hit.collider.name.ToString());
+                            boxClick.HandleBoxHit(hit.collider.name);
                         }
                         else
                         {
