@@ -38,9 +38,7 @@ public class CutsceneResourceLoader : MonoBehaviour
                     // are left unbound.
                     if (string.Equals(CutsceneResourceManager.instance.woozleGoozleElements[j].name, slateTracks[i]))
                     {
-                        var index = j;
-
-                        cutscene.SetGroupActorOfName(slateTracks[i], CutsceneResourceManager.instance.woozleGoozleElements[index]);
+                        cutscene.SetGroupActorOfName(slateTracks[i], CutsceneResourceManager.instance.woozleGoozleElements[j]);
                         if(Application.isEditor) Debug.Log("Referenced element found. Breaking.");
                         break;
                     }

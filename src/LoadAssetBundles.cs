@@ -247,8 +247,7 @@ public class LoadAssetBundles : MonoBehaviour
         }
 
         
-        string path2 = cutsceneID[0].Trim();
-        return path2;
+        return cutsceneID[0].Trim();
     }
     public void LoadRandomAssetBundleCutscene(string category) {
         Debug.Log("Grab random from bundle");

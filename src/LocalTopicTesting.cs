@@ -82,7 +82,7 @@ public class LocalTopicTesting : MonoBehaviour
         for (int i = 0; i < 4; i++)
         {
             // Picks with replacement, so the four topics can repeat. The list must not be empty.
-            int rnd = (UnityEngine.Random.Range(0, topicsManager._topicsList.topics.Count));
+            int rnd = UnityEngine.Random.Range(0, topicsManager._topicsList.topics.Count);
             _tmpTopicList.topics.Add(topicsManager._topicsList.topics[rnd]);
             Debug.Log(topicsManager._topicsList.topics[rnd].title);
         }

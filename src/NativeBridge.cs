@@ -405,8 +405,7 @@ public class NativeBridge : MonoBehaviour
     [ContextMenu("GetLastSelectedID")]
     public void GetLastSelectedTopic()
     {
-        var id = (boxClick.lastSelectedCubeID);
-        UnityMessageManager.Instance.SendMessageToRN(id);
+        UnityMessageManager.Instance.SendMessageToRN(boxClick.lastSelectedCubeID);
     }
 
     public void FavoriteCubeSelected()

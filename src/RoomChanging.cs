@@ -108,7 +108,7 @@ public class RoomChanging : MonoBehaviour
                     break;
             }
         }
-        else if ((roomCanChange && !GameManager.instance.cameraInitialized))
+        else if (roomCanChange && !GameManager.instance.cameraInitialized)
         {
             StartCoroutine(DelayedCameraMove(id));
         }

@@ -24,7 +24,7 @@ public class ScaleExplosion : MonoBehaviour
 	void CalculateScale()
 	{
    	 // 3840 x 2160 = 16 : 9 = 1.7777778
-   	 float defaultResolution = (1.7777778f);
+   	 float defaultResolution = 1.7777778f;
    	 Debug.Log(defaultResolution);
     
    	 // get the current resolution

@@ -181,8 +181,7 @@ public class TopicsManager : MonoBehaviour
     [ContextMenu("DeleteAllIcons")]
     public string DeleteAllIcons()
     {
-        string del = DataHandling.instance.DeleteFilesAtPath(dataPath + iconFolder);
-        return del;
+        return DataHandling.instance.DeleteFilesAtPath(dataPath + iconFolder);
     }
 
     /// <summary>
@@ -288,7 +287,7 @@ public class TopicsManager : MonoBehaviour
                 // On the first pass, a bundled fallback icon with the topic's title counts as
                 // available. Nothing is downloaded and no file is written for it. SetNewTexture
                 // also looks in this folder before reading stored files.
-                tex = Resources.Load("Textures/FallbackIcons/" + (t.title), typeof(Texture2D)) as Texture2D;
+                tex = Resources.Load("Textures/FallbackIcons/" + t.title, typeof(Texture2D)) as Texture2D;
             }
             // On retries tex stays the non-null 1x1 texture, and reloadAttempt > 0 forces the
             // download below.
@@ -323,7 +322,7 @@ public class TopicsManager : MonoBehaviour
                     }
                     else
                     {
-                        int didLoad = DataHandling.instance.saveImage((dataPath + iconFolder + t.id), www.bytes);
+                        int didLoad = DataHandling.instance.saveImage(dataPath + iconFolder + t.id, www.bytes);
 
                         // A return of 1 from saveImage counts as a failed save and triggers
                         // another retry pass.
@@ -458,8 +457,7 @@ public class TopicsManager : MonoBehaviour
         // topic so RevertSpecialCube can put it back.
         if (showSpecial && p == cube)
         {
-            var tex2 = Resources.Load<Texture2D>("Textures/" + specialCube);
-            _spritePlanes[p].GetComponent<MeshRenderer>().material.mainTexture = tex2;
+            _spritePlanes[p].GetComponent<MeshRenderer>().material.mainTexture = Resources.Load<Texture2D>("Textures/" + specialCube);
 
             prevTopic = t;
         }
@@ -488,8 +486,7 @@ public class TopicsManager : MonoBehaviour
     {
         if (showSpecial && p == cube)
         {
-            var tex2 = Resources.Load<Texture2D>("Textures/" + specialCube);
-            _spritePlanes[p].GetComponent<MeshRenderer>().material.mainTexture = tex2;
+            _spritePlanes[p].GetComponent<MeshRenderer>().material.mainTexture = Resources.Load<Texture2D>("Textures/" + specialCube);
             prevTopic = t;
         }
         else
@@ -503,14 +500,14 @@ public class TopicsManager : MonoBehaviour
     {
         Texture2D tempTex = new Texture2D(1, 1, TextureFormat.ETC2_RGBA1, false);
 
-        tempTex = Resources.Load<Texture2D>("Textures/FallbackIcons/" + (t.title));
+        tempTex = Resources.Load<Texture2D>("Textures/FallbackIcons/" + t.title);
 
         // Lookup order: first the bundled fallback by title, then the stored file by id. The
         // stored file becomes a new Texture2D on every call.
         if (tempTex == null)
         {
             Debug.Log(DataHandling.instance.DoesFileExist(dataPath + iconFolder + t.id));
-            byte[] bytes = DataHandling.instance.loadImage((dataPath + iconFolder + t.id));
+            byte[] bytes = DataHandling.instance.loadImage(dataPath + iconFolder + t.id);
             Texture2D tex = new Texture2D(1, 1);
             tex.LoadImage(bytes);
             _spritePlanes[p].GetComponent<MeshRenderer>().material.mainTexture = tex;

@@ -200,7 +200,7 @@ public class TouchManager : MonoBehaviour
             // Only horizontal movement changes rooms. Moving left (negative x) beyond the
             // threshold goes to the right room, and moving right goes to the left room. Equal to
             // the threshold does nothing.
-            if (currentSwipe.x < -(widthPercentage)) //mouse swipe left
+            if (currentSwipe.x < -widthPercentage) //mouse swipe left
             {
                 GameManager.instance.roomChanging.GoToRightRoom();
             }
