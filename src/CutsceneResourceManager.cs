@@ -265,20 +265,20 @@ public class CutsceneResourceManager : MonoBehaviour
     /// </summary>
     public string FilterCutsceneID(string cutscene, bool isRandom)
     {        
-        string[] strArr = cutscene.Split('_');
+        string[] parts = cutscene.Split('_');
         string cutsceneID;
-            if (String.Equals(strArr[0].Trim(),QUIZ)||String.Equals(strArr[0].Trim(), CHAT) || String.Equals(strArr[0].Trim(), MACHINE))
+            if (String.Equals(parts[0].Trim(),QUIZ)||String.Equals(parts[0].Trim(), CHAT) || String.Equals(parts[0].Trim(), MACHINE))
             {
                 // A Quiz, Chat or Machine name without a second part falls through to the
                 // one-level path.
-                if (strArr.Length > 1)
+                if (parts.Length > 1)
                 {
                if (!isRandom)
                     {
-                        cutsceneID = CUTSCENE + strArr[0].Trim() + "/" + strArr[1].Trim() + "/" + cutscene;
+                        cutsceneID = CUTSCENE + parts[0].Trim() + "/" + parts[1].Trim() + "/" + cutscene;
                     }
                else {
-                    cutsceneID = CUTSCENE + strArr[0].Trim() + "/" + strArr[1].Trim();
+                    cutsceneID = CUTSCENE + parts[0].Trim() + "/" + parts[1].Trim();
                     }
                 return cutsceneID;
                 }
@@ -286,11 +286,11 @@ public class CutsceneResourceManager : MonoBehaviour
         }
         if (!isRandom)
         {
-            cutsceneID = CUTSCENE + strArr[0].Trim() + "/" + cutscene;
+            cutsceneID = CUTSCENE + parts[0].Trim() + "/" + cutscene;
         }
         else
         {
-            cutsceneID = CUTSCENE + strArr[0].Trim();
+            cutsceneID = CUTSCENE + parts[0].Trim();
         }       
         return cutsceneID;
 

@@ -26,15 +26,15 @@ public class ElementRotation : MonoBehaviour
     private void Update()
     {
         // transitionSpeedUp scales the speed, e.g. 30 * 2 gives 60 degrees per second.
-        float num = Time.deltaTime * speedValue * transitionSpeedUp;
+        float degrees = Time.deltaTime * speedValue * transitionSpeedUp;
         if (rotationAxis == RotationAxis.Right)
         {
             // Right turns with negative Y degrees, Left with positive.
-            base.transform.Rotate(new Vector3(0f, 0f - num));
+            transform.Rotate(new Vector3(0f, -degrees));
         }
         else
         {
-            base.transform.Rotate(new Vector3(0f, num));
+            transform.Rotate(new Vector3(0f, degrees));
         }
     }
 }

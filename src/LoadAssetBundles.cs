@@ -233,21 +233,21 @@ public class LoadAssetBundles : MonoBehaviour
     /// </summary>
     public string FilterCutsceneID(string cutscene, bool isRandom)
     {
-        string[] cutsceneID = cutscene.Split('_');
+        string[] parts = cutscene.Split('_');
 
-        if (string.Equals(cutsceneID[0].Trim(), QUIZ) || string.Equals(cutsceneID[0].Trim(), CHAT) || string.Equals(cutsceneID[0].Trim(), MACHINE)) {
+        if (string.Equals(parts[0].Trim(), QUIZ) || string.Equals(parts[0].Trim(), CHAT) || string.Equals(parts[0].Trim(), MACHINE)) {
             string path;
             if (!isRandom) {
-                path = cutsceneID[0].Trim() + "/" + cutsceneID[1].Trim();
+                path = parts[0].Trim() + "/" + parts[1].Trim();
             }
             else {
-                path = cutsceneID[0].Trim() + "/" + cutsceneID[1].Trim();
+                path = parts[0].Trim() + "/" + parts[1].Trim();
             }
             return path; 
         }
 
         
-        return cutsceneID[0].Trim();
+        return parts[0].Trim();
     }
     public void LoadRandomAssetBundleCutscene(string category) {
         Debug.Log("Grab random from bundle");
