@@ -11,7 +11,7 @@ using UnityEngine;
 public class AdditionalCutsceneElements : MonoBehaviour
 {
     private static readonly int alpha = Shader.PropertyToID("_Color");
-    private GameObject tmpObject;
+    private GameObject spiderwebs;
     private float alphaAmount = 1;
     private bool fadeCR;
     public float fadeLength = 3;
@@ -43,12 +43,12 @@ public class AdditionalCutsceneElements : MonoBehaviour
     [ContextMenu("Show spiderwebs")]
     public void ShowSpiderwebs()
     {
-        tmpObject = Instantiate(Resources.Load("Prefabs/Spiderwebs", typeof(GameObject)) as GameObject);
+        spiderwebs = Instantiate(Resources.Load("Prefabs/Spiderwebs", typeof(GameObject)) as GameObject);
         // The materials instanced for the previous web are freed before new ones are made.
         Destroy(web1);
         Destroy(web2);
-        web1 = tmpObject.transform.Find("Spiderweb_1").gameObject.GetComponent<Renderer>().material;
-        web2 = tmpObject.transform.Find("Spiderweb_2").gameObject.GetComponent<Renderer>().material;
+        web1 = spiderwebs.transform.Find("Spiderweb_1").gameObject.GetComponent<Renderer>().material;
+        web2 = spiderwebs.transform.Find("Spiderweb_2").gameObject.GetComponent<Renderer>().material;
         spiderwebCRFallback = StartCoroutine(SpiderwebCR());
     }
 
@@ -72,7 +72,7 @@ public class AdditionalCutsceneElements : MonoBehaviour
     {
         try
         {
-            if (tmpObject != null) Destroy(tmpObject.gameObject);
+            if (spiderwebs != null) Destroy(spiderwebs.gameObject);
         }
         catch (Exception)
         {
@@ -123,7 +123,7 @@ public class AdditionalCutsceneElements : MonoBehaviour
 
         fadeCR = false;
 
-        if (!fadeIn) Destroy(tmpObject.gameObject);
+        if (!fadeIn) Destroy(spiderwebs.gameObject);
 
         yield return null;
     }
